@@ -18,9 +18,9 @@ namespace TallaTo
         public string strAbbrLan  { get; set; }
         public string strRegionCode { get; set; }
         public string strLanguageID { get; set; }
-        public LANGUAGE (string langauge, string abbrLan, string regionCode, string lanID)
+        public LANGUAGE (string language, string abbrLan, string regionCode, string lanID)
         {
-            strLanguage = langauge;
+            strLanguage = language;
             strAbbrLan = abbrLan;
             strRegionCode = regionCode;
             strLanguageID = lanID;
@@ -74,7 +74,7 @@ namespace TallaTo
             return new string (strChars);
         }
 
-        private void OnCLick_OK (Object sender, EventArgs e)
+        private void OnClick_OK (Object sender, EventArgs e)
         {
             String path = null;
             String strKey = null;
@@ -260,7 +260,7 @@ namespace TallaTo
             this.button1.TabIndex = 0;
             this.button1.Text = "OK";
             this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new EventHandler(this.OnCLick_OK);
+            this.button1.Click += new EventHandler(this.OnClick_OK);
             // 
             // button2
             // 
