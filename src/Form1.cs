@@ -89,11 +89,11 @@ namespace TallaTo
                 String icadRegCode = string.Format("2BE09FA7100A{0}1A1032F883B1312D", ReverseString(lan.strLanguageID));
                 // keepuserdata=yes is passed to the installer as a public property. /quiet
                 // /norestart keep msiexec from prompting or rebooting between languages.
-                String str2 = "/x {" + proId + "} /quiet /norestart keepuserdata=yes";
+                String strArgs = "/x {" + proId + "} /quiet /norestart keepuserdata=yes";
 
                 // This runs for every listed language whether or not it is installed. The exit
                 // code is not read, so cleanup below always follows.
-                Process pro = Process.Start("msiexec.exe", str2);
+                Process pro = Process.Start("msiexec.exe", strArgs);
                 // Waiting matters: the folder and registry cleanup must not start while msiexec is
                 // still removing the same product.
                 pro.WaitForExit();
@@ -163,9 +163,9 @@ namespace TallaTo
             String icadRegCode2052 = "2BE09FA7100A00000A1032f883B1312D";
 
             strKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{" + proId2052 + "}";
-            String str2052 = "/x {" + proId2052 + "} /quiet /norestart keepuserdata=yes";
+            String strArgs2052 = "/x {" + proId2052 + "} /quiet /norestart keepuserdata=yes";
 
-            Process pro2052 = Process.Start("msiexec.exe", str2052);
+            Process pro2052 = Process.Start("msiexec.exe", strArgs2052);
             pro2052.WaitForExit();
             pro2052.Close();
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(strKey))
